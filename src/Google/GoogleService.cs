@@ -65,8 +65,8 @@ namespace GALREVAN.Authentication.Google
 
         public virtual async Task<GoogleUserProfileResponseModel> GetUserInfo(string accessToken)
         {
-            // The access token goes in the query string and is not URL-encoded.
-            var request = new HttpRequestMessage(HttpMethod.Get, "https://www.googleapis.com/oauth2/v2/userinfo?alt=json&access_token=" + accessToken);
+            // The access token goes in the query string, URL-encoded.
+            var request = new HttpRequestMessage(HttpMethod.Get, "https://www.googleapis.com/oauth2/v2/userinfo?alt=json&access_token=" + Uri.EscapeDataString(accessToken));
             var client = _clientFactory.CreateClient();
             var response = await client.SendAsync(request);
             if (!response.IsSuccessStatusCode) throw new CoreExceptionModel("Unauthorized: authority server is unavailable", Code.Unauthorized);
