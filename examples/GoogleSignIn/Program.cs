@@ -21,11 +21,11 @@ namespace GoogleSignIn
         {
             const string redirectUri = "http://localhost/signin-google";
             var configuration = new ConfigurationBuilder().AddCommandLine(args).Build();
-            var settings = configuration.GetSection("GoogleConfiguration");
-            var server = new GoogleSignInServer(settings["ClientId"], settings["ClientSecret"]);
+            var server = new GoogleSignInServer(configuration["GoogleConfiguration:ClientId"], configuration["GoogleConfiguration:ClientSecret"]);
             var services = new ServiceCollection();
             services.AddHttpClient(Options.DefaultName).ConfigurePrimaryHttpMessageHandler(() => server);
             using var provider = services.RegisterGoogleProviderComponents(configuration).BuildServiceProvider();
+            var settings = provider.GetRequiredService<GoogleConfiguration>();
             var applicationId = Guid.NewGuid();
             var emails = (configuration["Emails"] ?? "").Split(',');
             foreach (var email in emails)
@@ -35,7 +35,7 @@ namespace GoogleSignIn
                 var profile = new { id = (100001 + Array.IndexOf(emails, email)).ToString(), email, verified_email = true };
                 try
                 {
-                    var token = (await google.GetAccessToken(server.Consent(redirectUri, profile), redirectUri, settings["ClientId"], settings["ClientSecret"])).AccessToken;
+                    var token = (await google.GetAccessToken(server.Consent(redirectUri, profile), redirectUri, settings.ClientId, settings.ClientSecret)).AccessToken;
                     var user = await google.CreateOrUpdateUserLogin(applicationId, await google.GetUserInfo(token));
                     var response = await google.BuildResponse(user, token, true);
                     if (response is ResponseObject<LoginResponseModel> login)
