@@ -98,12 +98,12 @@ namespace GALREVAN.Identity.Business
 
         public Task<IdmUser> FindUserByEmailAsync(Guid applicationId, string value)
         {
-            return Task.FromResult(Users.FirstOrDefault(u => (applicationId == Guid.Empty || u.ApplicationId == applicationId) && (u.Email == value || u.UserName == value)));
+            return Task.FromResult(Users.FirstOrDefault(u => (applicationId == Guid.Empty || u.ApplicationId == applicationId) && u.Email == value));
         }
 
         public Task<IdmUser> FindUserByLoginProviderAndKeyAsync(Guid applicationId, string loginProvider, string providerKey)
         {
-            return Task.FromResult(Users.FirstOrDefault(u => u.ApplicationId == applicationId && u.UserExternalLogin != null
+            return Task.FromResult(Users.FirstOrDefault(u => (applicationId == Guid.Empty || u.ApplicationId == applicationId) && u.UserExternalLogin != null
                 && u.UserExternalLogin.LoginProvider == loginProvider && u.UserExternalLogin.ProviderKey == providerKey));
         }
 

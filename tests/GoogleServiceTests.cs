@@ -63,7 +63,7 @@ namespace Tests
             Assert.Equal(("google_" + id, applicationId, "Ann"), (user.UserName, user.ApplicationId, user.Name));
             Assert.Same(user, (await SignIn(profile, applicationId)).User);
             Assert.Same(user, (await SignIn(profile, applicationId, true)).User);
-            // A new e-mail on the same account: Guid.Empty recovers the application by user name.
+            // A new e-mail on the same account: Guid.Empty recovers the application by the Google login.
             var recovered = (await SignIn(new { id, email = "new" + id + "@example.com", verified_email = true }, Guid.Empty)).User;
             Assert.Equal((applicationId, "new" + id + "@example.com"), (recovered.ApplicationId, recovered.Name));
 

@@ -115,12 +115,12 @@ namespace GALREVAN.Authentication.Google
             IdmUser user;
             if (!useLoginProvider)
             {
-                // With no application id, a lookup by the synthetic username "google_{id}" is used
+                // With no application id, a lookup by the Google login (provider key = profile id) is used
                 // to recover the application of an earlier Google sign-in. If none is found, the
                 // id stays Guid.Empty.
                 if (applicationId == Guid.Empty)
                 {
-                    var existingUser = await _userService.FindUserByEmailAsync(applicationId, username);
+                    var existingUser = await _userService.FindUserByLoginProviderAndKeyAsync(applicationId, "Google", userInfo.Id);
                     if (existingUser != null)
                     {
                         applicationId = existingUser.ApplicationId;
