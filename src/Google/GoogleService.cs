@@ -50,8 +50,7 @@ namespace GALREVAN.Authentication.Google
                 new KeyValuePair<string, string>("redirect_uri", redirectUri),
                 new KeyValuePair<string, string>("grant_type", "authorization_code"),
             };
-            var content = new FormUrlEncodedContent(formParameters);
-            request.Content = content;
+            request.Content = new FormUrlEncodedContent(formParameters);
             var client = _clientFactory.CreateClient();
             var response = await client.SendAsync(request);
             // A non-success status and a body without an access token both end in the same
